@@ -1,0 +1,52 @@
+// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe) and for
+// the boards that they reach: a board is a file in the folder that the environment variable
+// BOARDS names, and a missing file is a board that is not plugged in. Like the vendor tool, it
+// runs in the library's temp folder and writes there the log that the library reads.
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace FlashTool
+{
+    internal static class Program
+    {
+        private static void Main(String[] args)
+        {
+            String Boards = Environment.GetEnvironmentVariable("BOARDS") ?? "";
+            String Board = Path.Combine(Boards, "RTD2183.flash");
+            Boolean Plugged = Boards != "" && File.Exists(Board);
+            String Image = args[args.Length - 1];
+
+            switch (args[0])
+            {
+                case "ReadVersion":
+                    File.WriteAllText("VersionResult.txt", Plugged
+                        ? "Current Project ID = " + Read_Value(Board, "ProjectID") + Environment.NewLine + "FW Ver = " + Read_Value(Board, "Version")
+                        : "No device found");
+                    break;
+                case "ISP":
+                    Boolean Done = Plugged && File.Exists(Image);
+                    if (Done)
+                    {
+                        for (int Prog = 25; Prog <= 100; Prog += 25)
+                        {
+                            File.WriteAllText("IspProg.txt", "Prog=" + Prog);
+                            Thread.Sleep(200);
+                        }
+                        File.Copy(Image, Board, true);
+                        File.Delete("IspProg.txt");
+                    }
+                    File.WriteAllText("IspResult.txt", Done ? "ISP OK" : "ISP Fail");
+                    break;
+            }
+        }
+
+        /// <summary>The value of the line "Key=value" in a board's flash or an image; "" when none.</summary>
+        private static String Read_Value(String File_Path, String Key)
+        {
+            String Line = File.ReadAllLines(File_Path).FirstOrDefault(L => L.StartsWith(Key + "="));
+            return Line == null ? "" : Line.Substring(Key.Length + 1);
+        }
+    }
+}
