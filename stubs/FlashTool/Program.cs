@@ -1,4 +1,4 @@
-// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe) and for
+// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe, TypeCDump.exe) and for
 // the boards that they reach: a board is a file in the folder that the environment variable
 // BOARDS names, and a missing file is a board that is not plugged in. Like the vendor tool, it
 // runs in the library's temp folder and writes there the log that the library reads.
@@ -14,7 +14,7 @@ namespace FlashTool
         private static void Main(String[] args)
         {
             String Boards = Environment.GetEnvironmentVariable("BOARDS") ?? "";
-            String Board = Path.Combine(Boards, "RTD2183.flash");
+            String Board = Path.Combine(Boards, args[0] == "ReadVersion" || args[0] == "ISP" ? "RTD2183.flash" : "RTS5450.flash");
             Boolean Plugged = Boards != "" && File.Exists(Board);
             String Image = args[args.Length - 1];
 
@@ -27,19 +27,39 @@ namespace FlashTool
                     break;
                 case "ISP":
                     Boolean Done = Plugged && File.Exists(Image);
-                    if (Done)
+                    for (int Prog = 25; Done && Prog <= 100; Prog += 25)
                     {
-                        for (int Prog = 25; Prog <= 100; Prog += 25)
-                        {
-                            File.WriteAllText("IspProg.txt", "Prog=" + Prog);
-                            Thread.Sleep(200);
-                        }
-                        File.Copy(Image, Board, true);
-                        File.Delete("IspProg.txt");
+                        File.WriteAllText("IspProg.txt", "Prog=" + Prog);
+                        Thread.Sleep(200);
                     }
-                    File.WriteAllText("IspResult.txt", Done ? "ISP OK" : "ISP Fail");
+                    File.Delete("IspProg.txt");
+                    File.WriteAllText("IspResult.txt", Flash(Plugged, Image, Board) ? "ISP OK" : "ISP Fail");
+                    break;
+                case "-v":
+                    File.WriteAllText("RTKTypeC.log", Plugged ? "Current FwVersion is (" + Read_Value(Board, "Version") + ")" : "No device found");
+                    break;
+                case "-k":
+                    File.WriteAllText("RTKTypeCEx.log", Same(Plugged, Image, Board) ? "Check Flash Pass" : "Check Flash Fail");
+                    break;
+                case "-x":
+                    File.WriteAllText("RTKTypeCEx.log", Flash(Plugged, Image, Board) ? "Update Flash Pass" : "Update Flash Fail");
                     break;
             }
+        }
+
+        /// <summary>Copies the image into the board's flash; false when either is missing.</summary>
+        private static Boolean Flash(Boolean Plugged, String Image, String Board)
+        {
+            if (!Plugged || !File.Exists(Image))
+                return false;
+            File.Copy(Image, Board, true);
+            return true;
+        }
+
+        /// <summary>Whether the board's flash holds the same bytes as the image.</summary>
+        private static Boolean Same(Boolean Plugged, String Image, String Board)
+        {
+            return Plugged && File.Exists(Image) && File.ReadAllBytes(Image).SequenceEqual(File.ReadAllBytes(Board));
         }
 
         /// <summary>The value of the line "Key=value" in a board's flash or an image; "" when none.</summary>
