@@ -1,4 +1,4 @@
-// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe, TypeCDump.exe) and for
+// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe, RHC_20180725.exe, TypeCDump.exe) and for
 // the boards that they reach: a board is a file in the folder that the environment variable
 // BOARDS names, and a missing file is a board that is not plugged in. Like the vendor tool, it
 // runs in the library's temp folder and writes there the log that the library reads.
@@ -14,11 +14,12 @@ namespace FlashTool
         private static void Main(String[] args)
         {
             String Boards = Environment.GetEnvironmentVariable("BOARDS") ?? "";
-            String Board = Path.Combine(Boards, args[0] == "ReadVersion" || args[0] == "ISP" ? "RTD2183.flash" : "RTS5450.flash");
+            String Board = Path.Combine(Boards, args[0] == "-port" ? "Hub_" + args[1] + "_" + args[3] + ".flash"
+                : args[0] == "ReadVersion" || args[0] == "ISP" ? "RTD2183.flash" : "RTS5450.flash");
             Boolean Plugged = Boards != "" && File.Exists(Board);
             String Image = args[args.Length - 1];
 
-            switch (args[0])
+            switch (args[0] == "-port" ? args[4] : args[0])
             {
                 case "ReadVersion":
                     File.WriteAllText("VersionResult.txt", Plugged
@@ -43,6 +44,15 @@ namespace FlashTool
                     break;
                 case "-x":
                     File.WriteAllText("RTKTypeCEx.log", Flash(Plugged, Image, Board) ? "Update Flash Pass" : "Update Flash Fail");
+                    break;
+                case "-showVer":
+                    File.WriteAllText("RHCVer.log", Plugged ? "Cur Hub Ver[" + Read_Value(Board, "Version") + "]" : "No device found");
+                    break;
+                case "-Checkflash":
+                    File.WriteAllText("RHC.log", Same(Plugged, Image, Board) ? "Flash CheckSum Pass" : "Flash CheckSum Fail");
+                    break;
+                case "-flash":
+                    File.WriteAllText("RHC.log", Flash(Plugged, Image, Board) ? "Update Fw Success" : "Update Fw Fail");
                     break;
             }
         }
