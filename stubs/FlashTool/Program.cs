@@ -1,7 +1,8 @@
-// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe, RHC_20180725.exe, TypeCDump.exe) and for
-// the boards that they reach: a board is a file in the folder that the environment variable
-// BOARDS names, and a missing file is a board that is not plugged in. Like the vendor tool, it
-// runs in the library's temp folder and writes there the log that the library reads.
+// Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe,
+// RHC_20180725.exe, TypeCDump.exe) and for the boards that they reach: a board is a file in the
+// folder that the environment variable BOARDS names, and a missing file is a board that is not
+// plugged in. Like the vendor tool, it runs in the library's temp folder and writes there the log
+// that the library reads.
 using System;
 using System.IO;
 using System.Linq;
