@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -39,6 +40,19 @@ namespace Tests
             String File_Path = Path.Combine(Folder, Name);
             File.WriteAllText(File_Path, Text);
             return File_Path;
+        }
+
+        /// <summary>A board's flash or an image of 2 MB, for which the tool prints 8192 lines.</summary>
+        public static String Write_Large(String Folder, String Name, String Version)
+        {
+            return Write(Folder, Name, "Version=" + Version + "\n" + new String('F', 1 << 21));
+        }
+
+        /// <summary>Whether the calls end within 30 s and give true.</summary>
+        public static Boolean Ends(Func<Boolean> Calls)
+        {
+            Task<Boolean> Running = Task.Run(Calls);
+            return Running.Wait(TimeSpan.FromSeconds(30)) && Running.Result;
         }
     }
 }

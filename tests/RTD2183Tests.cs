@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using RTD2183_Daltazo;
@@ -54,6 +55,8 @@ namespace Tests
 
             Assert.True(await Update);
             Assert.Contains(50, Seen);
+            // The image is flashed once, so the progress never goes back.
+            Assert.Equal(Seen.Where(Prog => Prog > 0).OrderBy(Prog => Prog), Seen.Where(Prog => Prog > 0));
             Assert.Equal(-1, Scaler.Update_progress());
         }
     }

@@ -68,6 +68,17 @@ namespace Tests
         }
 
         [Fact]
+        public void Verify_And_Update_End_When_The_Tool_Prints_A_Line_For_Each_Block_Of_A_Large_Flash()
+        {
+            String Folder = Boards.New_Folder();
+            Boards.Write_Large(Folder, "Hub_3_2.flash", "0112");
+            String Image = Boards.Write_Large(Folder, "New.bin", "0113");
+            RTS541x Hub = new RTS541x();
+
+            Assert.True(Boards.Ends(() => Hub.Update(3, 2, Image) && Hub.Verify(3, 2, Image)));
+        }
+
+        [Fact]
         public void Moore_Finds_The_5411_By_WMI_And_The_5412_At_Port_2_Level_2()
         {
             String Folder = Boards.New_Folder();
@@ -97,8 +108,10 @@ namespace Tests
 
             Assert.True(Board.Check_Connected());
             Assert.Equal("0101", Board.Readversion_RTS5423());
+            Assert.Equal("0101", Board.Readversion()[0]);
             Assert.True(Board.Update_RTS5423(Image));
             Assert.Equal(File.ReadAllText(Image), File.ReadAllText(Flash));
+            Assert.True(Board.Verify_RTS5423(Image));
         }
 
         [Fact]

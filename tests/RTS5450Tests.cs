@@ -17,6 +17,25 @@ namespace Tests
         }
 
         [Fact]
+        public void Readversion_Is_Empty_Without_A_Board()
+        {
+            Boards.New_Folder();
+
+            Assert.Equal("", new RTS5450().Readversion());
+        }
+
+        [Fact]
+        public void Calls_End_When_The_Tool_Prints_A_Line_For_Each_Block_Of_A_Large_Flash()
+        {
+            String Folder = Boards.New_Folder();
+            Boards.Write_Large(Folder, "RTS5450.flash", "1.2.3");
+            String Image = Boards.Write_Large(Folder, "New.bin", "1.2.4");
+            RTS5450 Controller = new RTS5450();
+
+            Assert.True(Boards.Ends(() => Controller.Readversion() == "1.2.3" && Controller.Update(Image) && Controller.Verify(Image)));
+        }
+
+        [Fact]
         public void Verify_Is_True_For_The_Flashed_Image_Only()
         {
             String Folder = Boards.New_Folder();

@@ -17,11 +17,14 @@ namespace LanvoTo
             p.StartInfo.UseShellExecute = false;
             //程序的输入,输出和错误流均重定向到Process.StandardInput，StandardOutput和 
             p.StartInfo.RedirectStandardError = true; 
-            // Stdin and stderr are redirected but never read or written.
+            // Stdin is closed at once and stderr is drained and dropped, so the tool never waits on
+            // them.
             p.StartInfo.RedirectStandardInput = true; 
             p.StartInfo.RedirectStandardOutput = true;
             //程序启动 
             p.Start();
+            p.StandardInput.Close();
+            p.BeginErrorReadLine();
             //结果控制台输出字符串 
             string str = p.StandardOutput.ReadToEnd();
             p.WaitForExit();

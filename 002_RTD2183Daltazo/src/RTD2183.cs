@@ -108,7 +108,6 @@ namespace RTD2183_Daltazo
 
                 ProcAP Proc_Update = new ProcAP();
 
-                Proc_Update.CmdExtTool(Process_Update, "IspResult.txt");
                 string[] Log_Update = Proc_Update.CmdExtTool(Process_Update, "IspResult.txt");
 
                 foreach (string Line in Log_Update)
@@ -138,8 +137,8 @@ namespace RTD2183_Daltazo
                                 break;
                         }
                         // This strips the five characters of "Prog=", so "Prog=42" becomes 42. If
-                        // parsing fails, prog stays 0.
-                        progress = progress.Remove(0, 5);
+                        // the log has no such line or parsing fails, prog stays 0.
+                        progress = progress.Contains("Prog=") ? progress.Remove(0, 5) : "";
                         int.TryParse(progress, out prog);
                     }
                 }

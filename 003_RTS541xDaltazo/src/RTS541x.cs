@@ -129,8 +129,11 @@ namespace RTS541x_Daltazo
             Test_Process.StartInfo.RedirectStandardError = true;
             Test_Process.StartInfo.CreateNoWindow = true;
             Test_Process.Start();
-            // Standard input, output and error are redirected but never read. Waiting here without
-            // draining them can stall if the tool writes more than the pipe holds.
+            // Standard input is closed, and output and error are drained and dropped, so the tool
+            // never stalls on a full pipe or on input while this waits.
+            Test_Process.StandardInput.Close();
+            Test_Process.BeginOutputReadLine();
+            Test_Process.BeginErrorReadLine();
             Test_Process.WaitForExit();
             if (Test_Process != null) Test_Process.Close();
 
@@ -176,6 +179,9 @@ namespace RTS541x_Daltazo
                 Test_Process.StartInfo.RedirectStandardOutput = true;
                 Test_Process.StartInfo.RedirectStandardError = true;
                 Test_Process.Start();
+                Test_Process.StandardInput.Close();
+                Test_Process.BeginOutputReadLine();
+                Test_Process.BeginErrorReadLine();
                 Test_Process.WaitForExit();
                 if (Test_Process != null) Test_Process.Close();
 
@@ -268,7 +274,7 @@ namespace RTS541x_Daltazo
             {
                 return new[]
                 {
-                    _RTS54xx_Daltazo.Readversion("5423"),
+                    Readversion_RTS5423(),
                     _RTS54xx_Daltazo.Readversion(3, 2),
                     _RTS54xx_Daltazo.Readversion(4, 2)
                 };
@@ -296,7 +302,9 @@ namespace RTS541x_Daltazo
             public Boolean Verify_RTS5423(String File_Path)
             {
                 return _RTS54xx_Daltazo.Verify(_UsingWmi.String_to_Int(
-                        _UsingWmi.Get_PortNum(USB_VID, 0x5423)),
+                        _UsingWmi.Device_Detect(USB_VID, 0x5423)
+                            ? _UsingWmi.Get_PortNum(USB_VID, 0x5423)
+                            : _UsingWmi.Get_PortNum(0x047D, 0x8041)),
                     1, File_Path);
             }
 

@@ -67,8 +67,8 @@ namespace RTS5450_Daltazo
             MyTool_Process.StartInfo.FileName = Temp_Path + "\\TypeCDump.exe";
             MyTool_Process.StartInfo.Arguments = " -v -t 0 0xac";
 
-            // Output streams are redirected but never read, so the tool's results are taken from
-            // its log files instead.
+            // Input is closed, and output streams are drained and dropped, so the tool's results
+            // are taken from its log files instead.
             MyTool_Process.StartInfo.UseShellExecute = false;
             MyTool_Process.StartInfo.RedirectStandardInput = true;
             MyTool_Process.StartInfo.RedirectStandardOutput = true;
@@ -76,6 +76,9 @@ namespace RTS5450_Daltazo
             MyTool_Process.StartInfo.CreateNoWindow = true;
 
             MyTool_Process.Start();
+            MyTool_Process.StandardInput.Close();
+            MyTool_Process.BeginOutputReadLine();
+            MyTool_Process.BeginErrorReadLine();
             // Blocks with no timeout until the tool exits; the logs are read only after this
             // returns.
             MyTool_Process.WaitForExit();
@@ -95,8 +98,7 @@ namespace RTS5450_Daltazo
 
             timeout = 0;
             // Retries up to 20 times because the log may still be held open by the tool; if no
-            // qualifying line is found, VerStr keeps the last line read, so the loop can end with
-            // a non-version string.
+            // qualifying line is found, VerStr stays empty.
             while ((VerStr == "") && (timeout < 20))
             {
                 try
@@ -107,16 +109,16 @@ namespace RTS5450_Daltazo
                         {
                             while (!mysr.EndOfStream)
                             {
-                                VerStr = mysr.ReadLine();
+                                string Line = mysr.ReadLine();
                                 // Lines reporting an unknown version are skipped so that only a
                                 // real version string is returned.
-                                if (VerStr.Contains("Current FwVersion is") && (!VerStr.Contains("Unknown")))
+                                if (Line.Contains("Current FwVersion is") && (!Line.Contains("Unknown")))
                                 {
                                     // Drops the first 22 characters of the matched line, then cuts
                                     // at the first ')' in what remains; if the remainder has no
                                     // ')', IndexOf returns -1 and Remove throws, which the catch
                                     // absorbs before retrying.
-                                    VerStr = VerStr.Remove(0, 22).Remove(VerStr.Remove(0, 22).IndexOf(')'));
+                                    VerStr = Line.Remove(0, 22).Remove(Line.Remove(0, 22).IndexOf(')'));
                                     break;
                                 }
                             }
@@ -160,6 +162,9 @@ namespace RTS5450_Daltazo
             MyTool_Process.StartInfo.CreateNoWindow = true;
 
             MyTool_Process.Start();
+            MyTool_Process.StandardInput.Close();
+            MyTool_Process.BeginOutputReadLine();
+            MyTool_Process.BeginErrorReadLine();
             MyTool_Process.WaitForExit();
 
             if (MyTool_Process != null)
@@ -211,6 +216,9 @@ namespace RTS5450_Daltazo
             MyTool_Process.StartInfo.CreateNoWindow = true;
 
             MyTool_Process.Start();
+            MyTool_Process.StandardInput.Close();
+            MyTool_Process.BeginOutputReadLine();
+            MyTool_Process.BeginErrorReadLine();
             MyTool_Process.WaitForExit();
 
             if (MyTool_Process != null)

@@ -1,8 +1,9 @@
 // Stand-in for the vendor firmware tools that the libraries carry (ISPTool_RTD2183.exe,
 // RHC_20180725.exe, TypeCDump.exe) and for the boards that they reach: a board is a file in the
 // folder that the environment variable BOARDS names, and a missing file is a board that is not
-// plugged in. Like the vendor tool, it runs in the library's temp folder and writes there the log
-// that the library reads.
+// plugged in. Like the vendor tool, it runs in the library's temp folder, prints a line for each
+// 256-byte block of the board's flash that it reads, and writes there the log that the library
+// reads.
 using System;
 using System.IO;
 using System.Linq;
@@ -19,6 +20,8 @@ namespace FlashTool
                 : args[0] == "ReadVersion" || args[0] == "ISP" ? "RTD2183.flash" : "RTS5450.flash");
             Boolean Plugged = Boards != "" && File.Exists(Board);
             String Image = args[args.Length - 1];
+            for (long At = 0; Plugged && At < new FileInfo(Board).Length; At += 256)
+                Console.WriteLine("Read 0x" + At.ToString("X8"));
 
             switch (args[0] == "-port" ? args[4] : args[0])
             {
