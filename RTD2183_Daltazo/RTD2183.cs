@@ -74,8 +74,7 @@ namespace RTD2183_Daltazo
                     if (Line.Contains("FW Ver"))
                     {
                         // Only the last four characters of the line are kept as the version.
-                        string Version = Line.Remove(0, Line.Length - 4);
-                        return Version;
+                        return Line.Remove(0, Line.Length - 4);
                     }
                 }
             }

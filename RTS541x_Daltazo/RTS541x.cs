@@ -118,7 +118,7 @@ namespace RTS541x_Daltazo
 
             Process Test_Process = new Process();
             Test_Process.StartInfo.WorkingDirectory = Temp_Path;
-            Test_Process.StartInfo.FileName = Temp_Path + @"\" + @"\" + "RHC_20180725.exe";
+            Test_Process.StartInfo.FileName = Temp_Path + @"\" + "RHC_20180725.exe";
             Test_Process.StartInfo.Arguments =
                 " -port " + Port_num.ToString() +
                 " -level " + Port_level.ToString() 
