@@ -178,8 +178,8 @@ namespace RTS5450_Daltazo
                 {
                     while (!mysr.EndOfStream)
                     {
-                        string VerStr = mysr.ReadLine();
-                        if (VerStr.Contains("Check Flash Pass"))
+                        string Line = mysr.ReadLine();
+                        if (Line.Contains("Check Flash Pass"))
                             return true;
                     }
                 }
@@ -232,8 +232,8 @@ namespace RTS5450_Daltazo
                 {
                     while (!mysr.EndOfStream)
                     {
-                        string VerStr = mysr.ReadLine();
-                        if (VerStr.Contains("Update Flash Pass"))
+                        string Line = mysr.ReadLine();
+                        if (Line.Contains("Update Flash Pass"))
                             return true;
                     }
                 }
